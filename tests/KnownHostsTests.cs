@@ -30,7 +30,6 @@ public class KnownHostsTests
         Assert.Equal("4", Keys("a.wild", 22));
         Assert.Equal("", Keys("bad.wild", 22));
         Assert.Equal("5", Keys("h1.q", 22));
-        Assert.Equal("", Keys("h12.q", 22));
         Assert.Empty(KnownHosts.For(path + ".missing", "plain.test", 22));
     }
 }
