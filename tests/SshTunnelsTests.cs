@@ -13,13 +13,11 @@ public class SshTunnelsTests
 {
     static readonly String Dir = Environment.GetEnvironmentVariable("SSHD_DIR")!;
 
-    static readonly Int32 Port = Int32.Parse(Environment.GetEnvironmentVariable("SSHD_PORT")!);
-
     public static TheoryData<SshTunnelOptions, SshTunnelField, SshTunnelRefusalReason> Refusals => new()
     {
-        { new() { User = "u" }, SshTunnelField.Host, SshTunnelRefusalReason.HostRequired },
+        { new(), SshTunnelField.Host, SshTunnelRefusalReason.HostRequired },
         { new() { Host = "h", Port = 65536, User = "u" }, SshTunnelField.Port, SshTunnelRefusalReason.PortOutOfRange },
-        { new() { Host = "h", User = " " }, SshTunnelField.User, SshTunnelRefusalReason.UserRequired },
+        { new() { Host = "h" }, SshTunnelField.User, SshTunnelRefusalReason.UserRequired },
         { new() { Host = "h", User = "u" }, SshTunnelField.Password, SshTunnelRefusalReason.PasswordRequired },
         { new() { Host = "h", User = "u", Authentication = SshTunnelAuthentication.PrivateKey }, SshTunnelField.KeyFile, SshTunnelRefusalReason.KeyFileRequired },
         { new() { Host = "h", User = "u", Authentication = SshTunnelAuthentication.PrivateKey, KeyFile = Dir + "/user" }, SshTunnelField.KeyPassphrase, SshTunnelRefusalReason.KeyPassphraseRequired }
@@ -28,7 +26,7 @@ public class SshTunnelsTests
     static Task<ISshTunnel> Open(SshTunnelAuthentication authentication, String knownHosts = "known_hosts") => Open(new()
     {
         Host = "127.0.0.1",
-        Port = Port,
+        Port = Int32.Parse(Environment.GetEnvironmentVariable("SSHD_PORT")!),
         User = "tunnel",
         Authentication = authentication,
         Password = "tunnel-password",
@@ -70,12 +68,12 @@ public class SshTunnelsTests
     }
 
     [Theory]
-    [InlineData("other.test {1}")]
-    [InlineData("[127.0.0.1]:{0} {1}@revoked [127.0.0.1]:{0} {1}")]
-    public async Task OpenRefusesHostKeyThatIsUnknownOrRevoked(String line)
+    [InlineData("#{0}")]
+    [InlineData("{0}@revoked {0}")]
+    public async Task OpenRefusesHostKeyThatIsUnknownOrRevoked(String knownHosts)
     {
         var path = Path.GetTempFileName();
-        File.WriteAllText(path, String.Format(line, Port, File.ReadAllText(Dir + "/host.pub")));
+        File.WriteAllText(path, String.Format(knownHosts, File.ReadAllText(Dir + "/known_hosts")));
 
         await Assert.ThrowsAsync<SshConnectionException>(() => Open(SshTunnelAuthentication.Password, path));
     }

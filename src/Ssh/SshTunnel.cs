@@ -18,9 +18,6 @@ internal sealed class SshTunnel(SshClient client) : ISshTunnel
         return Task.FromResult(new IPEndPoint(IPAddress.Loopback, (Int32) forward.BoundPort));
     }
 
-    /// <summary>
-    /// Disposing the client stops the forwards and disconnects.
-    /// </summary>
     public ValueTask DisposeAsync()
     {
         client.Dispose();

@@ -1,8 +1,5 @@
 namespace Demuxer.Sdk.Tunnels.Ssh;
 
-/// <summary>
-/// Where and how a tunnel logs in; OpenAsync refuses what is missing.
-/// </summary>
 public sealed class SshTunnelOptions
 {
     public String Host { get; init; } = "";
@@ -19,8 +16,5 @@ public sealed class SshTunnelOptions
 
     public String? KeyPassphrase { get; init; }
 
-    /// <summary>
-    /// The known_hosts file that the server's key must be in.
-    /// </summary>
     public String KnownHostsFile { get; init; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".ssh", "known_hosts");
 }
